@@ -32,14 +32,12 @@ using Unity.MLAgents.Sensors;
     {
         // Placeholder texture used until the agent assigns its ray image.
         m_Texture = new Texture2D(9, 9, TextureFormat.RGB24, false);
-        int width = 20;
-        int height = 20;
+        int width = m_Texture.width;
+        int height = m_Texture.height;
 
 
         m_Grayscale = grayscale;
         m_Name = name;
-        // Declares a 20x20 image while the agent's texture is 9x9, so the declared shape does not
-        // follow the texture.
         m_ObservationSpec = ObservationSpec.Visual(height, width, grayscale ? 1 : 3);
         m_CompressionType = compressionType;
 
