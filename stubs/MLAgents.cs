@@ -5,190 +5,76 @@ using UnityEngine;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Sensors;
 
-namespace Unity.MLAgents
+namespace Unity.MLAgents;
+
+public class Academy
 {
-    public class Academy
+    public static Academy Instance { get; } = new Academy();
+    internal readonly List<Agent> agents = new List<Agent>();
+
+    public void EnvironmentStep()
     {
-        public static Academy Instance { get; } = new Academy();
-        internal readonly List<Agent> agents = new List<Agent>();
-
-        public void EnvironmentStep()
-        {
-            foreach (Agent agent in agents.ToArray()) agent.Step();
-        }
-    }
-
-    public abstract class Agent : MonoBehaviour
-    {
-        ISensor[] m_Sensors;
-        float m_Reward;
-        float m_CumulativeReward;
-        public int numContinuousActions;
-        public int CompletedEpisodes { get; private set; }
-        public List<float> LastVectorObservations { get; private set; }
-        public object[] LastSensorObservations { get; private set; }
-
-        public virtual void Initialize() { }
-        public virtual void OnEpisodeBegin() { }
-        public virtual void CollectObservations(VectorSensor sensor) { }
-        public virtual void OnActionReceived(ActionBuffers actions) { }
-        public virtual void Heuristic(in ActionBuffers actionsOut) { }
-
-        protected virtual void OnEnable()
-        {
-            Initialize();
-            m_Sensors = gameObject.GetComponents<SensorComponent>().SelectMany(component => component.CreateSensors()).ToArray();
-            OnEpisodeBegin();
-            Academy.Instance.agents.Add(this);
-        }
-
-        public float GetCumulativeReward() => m_CumulativeReward;
-
-        public void SetReward(float reward)
-        {
-            m_CumulativeReward += reward - m_Reward;
-            m_Reward = reward;
-        }
-
-        public void EndEpisode()
-        {
-            CompletedEpisodes++;
-            OnEpisodeBegin();
-        }
-
-        internal void Step()
-        {
-            VectorSensor vectorSensor = new VectorSensor();
-            CollectObservations(vectorSensor);
-            LastVectorObservations = vectorSensor.observations;
-            LastSensorObservations = m_Sensors.Select(Observe).ToArray();
-            ActionBuffers actions = new ActionBuffers(new float[numContinuousActions]);
-            m_Reward = 0;
-            Heuristic(in actions);
-            OnActionReceived(actions);
-        }
-
-        static object Observe(ISensor sensor)
-        {
-            sensor.Update();
-            if (sensor.GetCompressionSpec().SensorCompressionType == SensorCompressionType.PNG)
-                return sensor.GetCompressedObservation();
-            ObservationWriter writer = new ObservationWriter(sensor.GetObservationSpec());
-            sensor.Write(writer);
-            return writer.data;
-        }
+        foreach (Agent agent in agents.ToArray()) agent.Step();
     }
 }
 
-namespace Unity.MLAgents.Actuators
+public abstract class Agent : MonoBehaviour
 {
-    public struct ActionSegment<T>
+    ISensor[] m_Sensors;
+    float m_Reward;
+    float m_CumulativeReward;
+    public int numContinuousActions;
+    public int CompletedEpisodes { get; private set; }
+    public List<float> LastVectorObservations { get; private set; }
+    public object[] LastSensorObservations { get; private set; }
+
+    public virtual void Initialize() { }
+    public virtual void OnEpisodeBegin() { }
+    public virtual void CollectObservations(VectorSensor sensor) { }
+    public virtual void OnActionReceived(ActionBuffers actions) { }
+    public virtual void Heuristic(in ActionBuffers actionsOut) { }
+
+    protected virtual void OnEnable()
     {
-        readonly T[] m_Array;
-        public ActionSegment(T[] array) { m_Array = array; }
-        public T this[int index] { get => m_Array[index]; set => m_Array[index] = value; }
+        Initialize();
+        m_Sensors = gameObject.GetComponents<SensorComponent>().SelectMany(component => component.CreateSensors()).ToArray();
+        OnEpisodeBegin();
+        Academy.Instance.agents.Add(this);
     }
 
-    public struct ActionBuffers
+    public float GetCumulativeReward() => m_CumulativeReward;
+
+    public void SetReward(float reward)
     {
-        public ActionSegment<float> ContinuousActions { get; }
-        public ActionBuffers(float[] continuousActions) { ContinuousActions = new ActionSegment<float>(continuousActions); }
-    }
-}
-
-namespace Unity.MLAgents.Sensors
-{
-    public enum SensorCompressionType { None, PNG }
-
-    public enum BuiltInSensorType { RenderTextureSensor }
-
-    public struct CompressionSpec
-    {
-        public SensorCompressionType SensorCompressionType { get; }
-        public CompressionSpec(SensorCompressionType sensorCompressionType) { SensorCompressionType = sensorCompressionType; }
+        m_CumulativeReward += reward - m_Reward;
+        m_Reward = reward;
     }
 
-    public struct ObservationSpec
+    public void EndEpisode()
     {
-        public int[] Shape { get; private set; }
-        public static ObservationSpec Visual(int height, int width, int channels) => new ObservationSpec { Shape = new[] { height, width, channels } };
+        CompletedEpisodes++;
+        OnEpisodeBegin();
     }
 
-    public interface ISensor
+    internal void Step()
     {
-        ObservationSpec GetObservationSpec();
-        int Write(ObservationWriter writer);
-        byte[] GetCompressedObservation();
-        void Update();
-        CompressionSpec GetCompressionSpec();
+        VectorSensor vectorSensor = new VectorSensor();
+        CollectObservations(vectorSensor);
+        LastVectorObservations = vectorSensor.observations;
+        LastSensorObservations = m_Sensors.Select(Observe).ToArray();
+        ActionBuffers actions = new ActionBuffers(new float[numContinuousActions]);
+        m_Reward = 0;
+        Heuristic(in actions);
+        OnActionReceived(actions);
     }
 
-    public abstract class SensorComponent : MonoBehaviour
+    static object Observe(ISensor sensor)
     {
-        public abstract ISensor[] CreateSensors();
-    }
-
-    public class ObservationWriter
-    {
-        internal readonly float[] data;
-        public ObservationWriter(ObservationSpec spec) { data = new float[spec.Shape.Aggregate(1, (size, dimension) => size * dimension)]; }
-        public float this[int index] { get => data[index]; set => data[index] = value; }
-
-        // Writes the top row first, as the PNG does; grey is the mean of r, g and b.
-        public int WriteTexture(Texture2D texture, bool grayScale)
-        {
-            int i = 0;
-            for (int y = texture.height - 1; y >= 0; y--)
-                for (int x = 0; x < texture.width; x++)
-                {
-                    Color c = texture.GetPixel(x, y);
-                    if (grayScale) data[i++] = (c.r + c.g + c.b) / 3f;
-                    else { data[i++] = c.r; data[i++] = c.g; data[i++] = c.b; }
-                }
-            return i;
-        }
-    }
-
-    public class VectorSensor
-    {
-        internal readonly List<float> observations = new List<float>();
-        public void AddObservation(float observation) => observations.Add(observation);
-        public void AddObservation(Vector3 observation) => observations.AddRange(new[] { observation.x, observation.y, observation.z });
-    }
-
-    // Observation of the last N frames of the wrapped sensor, each pixel's channels frame after frame.
-    public class StackingSensor : ISensor
-    {
-        readonly ISensor m_WrappedSensor;
-        readonly Queue<float[]> m_Frames = new Queue<float[]>();
-        readonly ObservationSpec m_ObservationSpec;
-
-        public StackingSensor(ISensor wrapped, int numStackedObservations)
-        {
-            m_WrappedSensor = wrapped;
-            int[] shape = wrapped.GetObservationSpec().Shape;
-            m_ObservationSpec = ObservationSpec.Visual(shape[0], shape[1], shape[2] * numStackedObservations);
-            int size = shape[0] * shape[1] * shape[2];
-            for (int i = 0; i < numStackedObservations; i++) m_Frames.Enqueue(new float[size]);
-        }
-
-        public ObservationSpec GetObservationSpec() => m_ObservationSpec;
-
-        public int Write(ObservationWriter writer)
-        {
-            ObservationWriter frame = new ObservationWriter(m_WrappedSensor.GetObservationSpec());
-            m_WrappedSensor.Write(frame);
-            m_Frames.Dequeue();
-            m_Frames.Enqueue(frame.data);
-            int channels = m_WrappedSensor.GetObservationSpec().Shape[2], i = 0;
-            for (int pixel = 0; pixel < frame.data.Length / channels; pixel++)
-                foreach (float[] stacked in m_Frames)
-                    for (int c = 0; c < channels; c++) writer[i++] = stacked[pixel * channels + c];
-            return i;
-        }
-
-        public byte[] GetCompressedObservation() => null;
-        public void Update() => m_WrappedSensor.Update();
-        public CompressionSpec GetCompressionSpec() => new CompressionSpec(SensorCompressionType.None);
+        sensor.Update();
+        if (sensor.GetCompressionSpec().SensorCompressionType == SensorCompressionType.PNG)
+            return sensor.GetCompressedObservation();
+        ObservationWriter writer = new ObservationWriter(sensor.GetObservationSpec());
+        sensor.Write(writer);
+        return writer.data;
     }
 }
