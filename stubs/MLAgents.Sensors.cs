@@ -41,17 +41,13 @@ public class ObservationWriter
     public ObservationWriter(ObservationSpec spec) { data = new float[spec.Shape.Aggregate(1, (size, dimension) => size * dimension)]; }
     public float this[int index] { get => data[index]; set => data[index] = value; }
 
-    // Writes the top row first, as the PNG does; grey is the mean of r, g and b.
+    // Pixels go in the PNG's order; grey is the mean of r, g and b.
     public int WriteTexture(Texture2D texture, bool grayScale)
     {
         int i = 0;
-        for (int y = texture.height - 1; y >= 0; y--)
-            for (int x = 0; x < texture.width; x++)
-            {
-                Color c = texture.GetPixel(x, y);
-                if (grayScale) data[i++] = (c.r + c.g + c.b) / 3f;
-                else { data[i++] = c.r; data[i++] = c.g; data[i++] = c.b; }
-            }
+        foreach (Color c in texture.PixelsTopRowFirst())
+            if (grayScale) data[i++] = (c.r + c.g + c.b) / 3f;
+            else { data[i++] = c.r; data[i++] = c.g; data[i++] = c.b; }
         return i;
     }
 }

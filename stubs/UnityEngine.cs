@@ -301,14 +301,18 @@ public class Texture2D
     public void Apply() { }
 
     // Rows go top first, as a picture is read; texture row 0 is the bottom one.
+    internal IEnumerable<Color> PixelsTopRowFirst()
+    {
+        for (int y = height - 1; y >= 0; y--)
+            for (int x = 0; x < width; x++) yield return GetPixel(x, y);
+    }
+
     public byte[] EncodeToPNG()
     {
         byte[] rgb = new byte[width * height * 3];
         int i = 0;
-        for (int y = height - 1; y >= 0; y--)
-            for (int x = 0; x < width; x++)
-                foreach (float channel in new[] { GetPixel(x, y).r, GetPixel(x, y).g, GetPixel(x, y).b })
-                    rgb[i++] = (byte)(Math.Clamp(channel, 0, 1) * 255);
+        foreach (Color c in PixelsTopRowFirst())
+            foreach (float channel in new[] { c.r, c.g, c.b }) rgb[i++] = (byte)(Math.Clamp(channel, 0, 1) * 255);
         using MemoryStream png = new MemoryStream();
         new ImageWriter().WritePng(rgb, width, height, ColorComponents.RedGreenBlue, png);
         return png.ToArray();
