@@ -71,9 +71,9 @@ public class NeighAgent : Agent
                 Color color;
                 if (Physics.Raycast(origin, dir, out hit, raycastMaxDist, raycastMask))
                 {
-                    // Darkness scales with distance, so a hit at 15 of 30 units gives Color.black
-                    // * 0.5.
-                    color = Color.black * (hit.distance / raycastMaxDist);
+                    // Brightness scales with distance, so a hit at 15 of 30 units gives Color.white
+                    // * 0.5, a mid grey.
+                    color = Color.white * (hit.distance / raycastMaxDist);
                 }
                 else
                 {

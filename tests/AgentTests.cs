@@ -77,8 +77,7 @@ public class AgentTests
         Example.Step(agent, 1);
         Assert.Equal(new[] { 0, 0.1f, 0.8f, 0, 0.1f, 0, 0, 0 }, agent.LastVectorObservations);
         Color hit = agent.m_Texture.GetPixel(4, 8), missed = agent.m_Texture.GetPixel(4, 0);
-        Assert.Equal(0f, hit.r);
-        Assert.Equal(2.5f / 30f, hit.a, 5);
+        Assert.Equal(2.5f / 30f, hit.r, 5);
         Assert.Equal(Color.white, missed);
         Assert.Same(agent.m_Texture, agent.GetComponent<RenderRaySensorComponent>().M_Texture);
         Transform manager = root.Find("AgentManager");

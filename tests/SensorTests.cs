@@ -17,7 +17,7 @@ public class SensorTests
         Example.Step(agent, 1);
         float[] floats = Assert.IsType<float[]>(agent.LastSensorObservations[0]);
         Assert.Equal(9 * 9 * 3, floats.Length);
-        Assert.Equal((0f, 1f), (floats[4 * 3], floats[(8 * 9 + 4) * 3]));
+        Assert.Equal((2.5f / 30f, 1f), (floats[4 * 3], floats[(8 * 9 + 4) * 3]));
 
         RenderRaySensor grey = new RenderRaySensor(true, "Grey", SensorCompressionType.None) { M_Texture = agent.m_Texture };
         Assert.Equal(new[] { 9, 9, 1 }, grey.GetObservationSpec().Shape);
