@@ -27,7 +27,7 @@ public class AgentManager : MonoBehaviour
         for (int i = 0; i < numAgents; i++)
         {
             // Parented here so each agent can find this manager through transform.parent.
-            GameObject agent = Instantiate(agentPrefab, transform);
+            Instantiate(agentPrefab, transform);
 
         }
         Debug.Log("After Creation");
