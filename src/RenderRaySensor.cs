@@ -32,13 +32,11 @@ using Unity.MLAgents.Sensors;
     {
         // Placeholder texture used until the agent assigns its ray image.
         m_Texture = new Texture2D(9, 9, TextureFormat.RGB24, false);
-        int width = m_Texture.width;
-        int height = m_Texture.height;
 
 
         m_Grayscale = grayscale;
         m_Name = name;
-        m_ObservationSpec = ObservationSpec.Visual(height, width, grayscale ? 1 : 3);
+        m_ObservationSpec = ObservationSpec.Visual(m_Texture.height, m_Texture.width, grayscale ? 1 : 3);
         m_CompressionType = compressionType;
 
     }
