@@ -29,7 +29,6 @@ public class TestAgent : Agent
         rBody.angularVelocity = Vector3.zero;
         // Stops any motion carried over from the last episode before teleporting to the start.
         rBody.velocity = Vector3.zero;
-        rBody.angularVelocity = new Vector3(0f, 0f, 0f);
         transform.localPosition = startTransf.localPosition;
     }
 
